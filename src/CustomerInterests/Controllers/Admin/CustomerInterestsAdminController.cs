@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.CustomerInterests.Domain;
+using MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin;
+using MelveVo.Plugin.Misc.CustomerInterests.Logger;
+using MelveVo.Plugin.Misc.CustomerInterests.Models.Admin;
+using MelveVo.Plugin.Misc.CustomerInterests.Services;
+using Microsoft.AspNetCore.Mvc;
+using Nop.Services.Catalog;
+using Nop.Services.Localization;
+using Nop.Services.Messages;
+using Nop.Services.Security;
+using Nop.Web.Areas.Admin.Controllers;
+using Nop.Web.Framework.Controllers;
+using Nop.Web.Framework.Mvc;
+using Nop.Web.Framework.Mvc.ModelBinding;
+
+namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
+{
+    public class CustomerInterestsAdminController : BaseAdminController
+    {
+
+        private readonly ICustomerInterestFactory _customerInterestFactory;
+        private readonly ICustomerInterestsService _customerInterestsService;
+        private readonly ILocalizationService _localizationService;
+        private readonly INotificationService _notificationService;
+        private readonly IPermissionService _permissionService;
+        private readonly CustomerInterestsSettings _customerInterestsSettings;
+        private readonly IProductService _productService;
+        private readonly Nop.Core.IWorkContext _workContext;
+        private readonly TestDataPlugin _testDataPlugin;
+        private readonly ZENDATRALogger _zendaTraLogger;
+        private bool _showDebugInfo = false;
+
+
+        public CustomerInterestsAdminController(ICustomerInterestFactory customerInterestFactory,
+            ICustomerInterestsService customerInterestsService,
+                                      ILocalizationService localizationService,
+                                      INotificationService notificationService,
+                                      IPermissionService permissionService, CustomerInterestsSettings customerInterestssettings,
+                                      IProductService productService,
+            Nop.Core.IWorkContext workContext)
+        {
+            _customerInterestFactory = customerInterestFactory;
+            _customerInterestsService = customerInterestsService;
+            _localizationService = localizationService;
+            _notificationService = notificationService;
+            _permissionService = permissionService;
+            _customerInterestsSettings = customerInterestssettings;
+            _productService = productService;
+            _workContext = workContext;
+            _testDataPlugin = new TestDataPlugin();
+            _showDebugInfo = _customerInterestsSettings.showDebugInfo;
+            _zendaTraLogger = new ZENDATRALogger(_showDebugInfo);
+        }
+
+        private async Task LOGM(string message)
+        {
+            if (_showDebugInfo)
+                await _zendaTraLogger.LogMessageAsync(message);
+        }
+
+        private void ErrorNotification(string message, bool durable = true)
+        {
+            _notificationService.ErrorNotification(message, durable);
+        }
+
+        private void SuccessNotification(string message, bool durable = true)
+        {
+            _notificationService.SuccessNotification(message, durable);
+        }
+
+        private string DecorPluginTitle(string title)
+        {
+            return "<em style=\"color:red\">" + title + "</em>";
+        }
+
+        private async Task LICENSE_STATUS_WORKFLOW()
+        {
+            if (_testDataPlugin.IsExpired)
+            {
+                this.ErrorNotification(await _localizationService.GetResourceAsync("All.LicenceExpired"));
+            }
+            else
+            {
+                if (_testDataPlugin.IsRegisted) return;
+                this.ErrorNotification(await _localizationService.GetResourceAsync("All.UnregistedFunctionality"));
+            }
+        }
+
+        public async Task<IActionResult> List()
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            var model = await _customerInterestFactory.PrepareDashboardContentSearchModelAsync(new DashboardContentSearchModel());
+            await LICENSE_STATUS_WORKFLOW();
+
+            return View(DecorPluginTitle("Customer interest dashboard"), model);
+        }
+
+        public async Task<IActionResult> ClearAll()
+        {
+
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            await _customerInterestsService.ClearAllLogAsync(true);
+
+            return RedirectToAction("List");
+        }
+
+        public async Task<IActionResult> ActivityTypeList()
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            var model = await _customerInterestFactory.PrepareCustomerViewedTypeSearchModelAsync(new CustomerViewedTypeSearchModel());
+
+            return View(DecorPluginTitle("Customer interest types"), model);
+        }
+
+
+        [HttpPost]
+        public async Task<IActionResult> ActivityTypeListPost(CustomerViewedTypeSearchModel searchModel)
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return await AccessDeniedDataTablesJson();
+
+            var items = await _customerInterestFactory.PrepareCustomerViewedTypeListModelAsync(searchModel);
+
+            return Json(items);
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> ActivityTypeListUpdate(CustomerViewedTypeModel model)
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return await AccessDeniedDataTablesJson();
+
+            if (!ModelState.IsValid)
+                return ErrorJson(ModelState.SerializeErrors());
+
+            var activityType = await _customerInterestsService.GetCustomerViewedTypeByIdAsync(model.Id);
+            activityType.Name = model.Name;
+
+            await _customerInterestsService.UpdateCustomerViewedTypeAsync(activityType);
+
+            return new NullJsonResult();
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> ActivityTypeListAdd(CustomerViewedTypeModel model)
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            if (!ModelState.IsValid)
+                return ErrorJson(ModelState.SerializeErrors());
+
+            var activityType = new CustomerViewedType
+            {
+                Name = model.Name
+            };
+
+            await _customerInterestsService.InsertCustomerViewedTypeAsync(activityType);
+
+            return Json(new { success = true });
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> ActivityTypeListDelete(int id)
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return await AccessDeniedDataTablesJson();
+
+            var activityType = await _customerInterestsService.GetCustomerViewedTypeByIdAsync(id) ?? throw new ArgumentException("No activity type found with the specified id", nameof(id));
+
+            if (id != 1)
+                await _customerInterestsService.DeleteCustomerViewedTypeAsync(activityType);
+
+            return new NullJsonResult();
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> BestsellersBriefReportByQuantityList(DashboardContentSearchModel searchModel)
+        {
+            if (searchModel.CustomerId != 0)
+            {
+                if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                    return await AccessDeniedDataTablesJson();
+
+            }
+
+            if (searchModel.ProductId != 0)
+            {
+                if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageProducts))
+                    return await AccessDeniedDataTablesJson();
+
+                var vendor = await _workContext.GetCurrentVendorAsync();
+                if (vendor != null)
+                {
+                    //a vendor can preview only his products
+                    var product = await _productService.GetProductByIdAsync(searchModel.ProductId);
+                    if (product != null && product.VendorId != vendor.Id)
+                        return await AccessDeniedDataTablesJson();
+                }
+            }
+
+            var items = await _customerInterestFactory.PrepareBestsellersReportByQuantityListModelAsync(searchModel);
+
+            return Json(items);
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> BriefReportList(DashboardContentSearchModel searchModel)
+        {
+
+            if (searchModel.CustomerId != 0)
+            {
+                if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                    return await AccessDeniedDataTablesJson();
+            }
+
+            if (searchModel.ProductId != 0)
+            {
+                if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageProducts))
+                    return await AccessDeniedDataTablesJson();
+
+                var vendor = await _workContext.GetCurrentVendorAsync();
+                if (vendor != null)
+                {
+                    //a vendor can preview only his products
+                    var product = await _productService.GetProductByIdAsync(searchModel.ProductId);
+                    if (product != null && product.VendorId != vendor.Id)
+                        return await AccessDeniedDataTablesJson();
+
+                }
+            }
+
+            var items = await _customerInterestFactory.PrepareCustomerViewedProductListModelAsync(searchModel);
+
+            return Json(items);
+        }
+
+        [HttpPost]
+        [FormValueRequired("exportcsvselected")]
+        [ActionName("List")]
+        public async Task<IActionResult> ExportCsv(DashboardContentSearchModel searchModel)
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            var items = await _customerInterestsService.GetAllCustomerViewedProductsRecAsync(
+                searchCustomerRoleIds: searchModel.SelectedCustomerRoleIds.ToArray(),
+                searchVendorId: searchModel.SearchVendorId,
+                storeId: searchModel.SearchStoreId,
+                searchCustomerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
+                searchStartDate: searchModel.SearchStartDate,
+                searchEndDate: searchModel.SearchEndDate,
+                pageIndex: 0,
+                pageSize: int.MaxValue - 10);
+
+            try
+            {
+                var fileName = $"CustCharacteristics_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.csv";
+
+                var memoryStream = new MemoryStream();
+                using (var writer = new CsvFileWriter(memoryStream))
+                {
+                    foreach (var item in items)
+                    {
+                        var rowModel = await _customerInterestFactory.PrepareCustomerViewedProductModelAsync(item);
+
+                        var row = new CsvRow
+                        {
+                            rowModel.StoreName,
+                            rowModel.CustomerInfo,
+                            rowModel.Location,
+                            rowModel.CreatedOn.ToShortDateString(),
+                            rowModel.NameType,
+                            rowModel.ProductName,
+                            rowModel.VendorName
+                        };
+
+                        await writer.WriteRowAsync(row);
+                    };
+                }
+
+                return File(memoryStream.ToArray(), Nop.Core.MimeTypes.TextCsv, fileName);
+
+            }
+            catch (Exception exc)
+            {
+                this.ErrorNotification(exc.Message);
+                return RedirectToAction("List");
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Nop.Services.Events;
+using Nop.Services.Topics;
+using Nop.Services.Localization;
+using Nop.Services.Logging;
+using Nop.Services.Messages;
+using Nop.Services.Security;
+
+namespace MelveVo.Plugin.Misc.CustomerInterests.Infrastructure.Cache
+{
+    public class ModelCacheEventConsumer
+    {
+    }
+}
