@@ -1,14 +1,14 @@
 using MelveVo.Plugin.Misc.CustomerInterests.Domain;
-using MelveVo.Plugin.Misc.CustomerInterests.Factories;
+using MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin;
 using MelveVo.Plugin.Misc.CustomerInterests.Logger;
-using MelveVo.Plugin.Misc.CustomerInterests.Models;
+using MelveVo.Plugin.Misc.CustomerInterests.Models.Admin;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Security;
 using Nop.Web.Framework.Components;
 using Nop.Web.Framework.Infrastructure;
 using System;
 
-namespace MelveVo.Plugin.Misc.CustomerInterest.Components
+namespace MelveVo.Plugin.Misc.CustomerInterest.Components.Admin
 {
     /// <summary>
     /// Component for Customer interests
@@ -34,9 +34,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterest.Components
         }
 
         /// <returns>The view component result.</returns>
-        public IViewComponentResult Invoke(string widgetZone, object additionalData = null)
+        public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData = null)
         {
-            if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                 return Content("");
 
             int productId = 0;
@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterest.Components
 
             }
 
-            DashboardContentModel model = _customerInterestFactory.PrepareDashboardContentModel(customerId, productId);
+            DashboardContentSearchModel model = await _customerInterestFactory.PrepareDashboardContentSearchModelAsync(new DashboardContentSearchModel { CustomerId = customerId, ProductId = productId });
             return View(getViewName("CustomerInterestsAdmin"), model);
         }
     }

@@ -2,13 +2,12 @@ using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Configuration;
 using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
-using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
-using Nop.Web.Framework.Security;
-using MelveVo.Plugin.Misc.CustomerInterests.Models;
+using MelveVo.Plugin.Misc.CustomerInterests.Models.Admin;
 using MelveVo.Plugin.Misc.CustomerInterests.Logger;
 using Nop.Services.Localization;
+using Nop.Services.Messages;
 
 namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 {
@@ -19,6 +18,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
         private readonly ISettingService _settingService;
         private readonly IPermissionService _permissionService;
         private readonly ILocalizationService _localizationService;
+        private readonly INotificationService _notificationService;
         private readonly TestDataPlugin _testDataPlugin;
         private bool _showDebugInfo;
 
@@ -27,14 +27,16 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             ISettingService settingService,
             IPermissionService permissionService,
             ILocalizationService localizationService,
+            INotificationService notificationService,
             TestDataPlugin testDataPlugin)
         {
             _settingService = settingService;
             _permissionService = permissionService;
             _localizationService = localizationService;
+            _notificationService = notificationService;
             _testDataPlugin = testDataPlugin;
 
-            var settings = _settingService.LoadSetting<CustomerInterestsSettings>();
+            var settings = _settingService.LoadSettingAsync<CustomerInterestsSettings>().Result;
             _showDebugInfo = settings.showDebugInfo;
             logger = new ZENDATRALogger(_showDebugInfo);
 
@@ -43,52 +45,52 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
         protected string GetViewName(string viewname)
         {
             return "~/Plugins/"
-                + "Misc.MelveVo.CustomerInterests"
+                + "Misc.CustomerInterests"
                 + "/Views/"
                 + viewname
                 + ".cshtml";
         }
-        private void displayError()
+        private async Task displayError()
         {
             if (_testDataPlugin.IsExpired)
             {
-                ErrorNotification(_localizationService.GetResource("jalmenix.store.unserhired"), true);
+                _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("jalmenix.store.unserhired"), true);
                 return;
             } else if (!_testDataPlugin.IsRegisted)
             {
-                ErrorNotification(_localizationService.GetResource("jalmenix.store.notregisted"), true) ;
+                _notificationService.ErrorNotification(await _localizationService.GetResourceAsync("jalmenix.store.notregisted"), true) ;
             
             }
         }
-        public IActionResult Configure()
+        public async Task<IActionResult> Configure()
         {
-            if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                 return AccessDeniedView();
 
 
             var installLocale = new InstallLocaleResources("CustomerInterests", false);
-            installLocale.Update();
+            await installLocale.UpdateAsync();
 
 
 
-            var settings = _settingService.LoadSetting<CustomerInterestsSettings>();
-            var model = settings.ToSettingsModel<CustomerInterestsSettingsModel>();
+            var settings = await _settingService.LoadSettingAsync<CustomerInterestsSettings>();
+            var model = settings.ToSettingsModel<ConfigureModel>();
             model.IsRegisted = _testDataPlugin.IsRegisted;
             model.StoreUrl = _testDataPlugin.StoreUrl;
-            displayError();
+            await displayError();
             return View(GetViewName("CustomerInterestsSettings"), model);
         }
 
         [HttpPost]
-        public IActionResult Configure(CustomerInterestsSettingsModel model)
+        public async Task<IActionResult> Configure(ConfigureModel model)
         {
-            if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                 return AccessDeniedView();
 
             if (!ModelState.IsValid)
-                return Configure();
+                return await Configure();
 
-            var settings = _settingService.LoadSetting<CustomerInterestsSettings>();
+            var settings = await _settingService.LoadSettingAsync<CustomerInterestsSettings>();
             settings = model.ToSettings(settings);
 
             //check setting value.
@@ -102,22 +104,22 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                 settings.MaximumSeconds=300;
 
 
-            _settingService.SaveSetting(settings);
-            _testDataPlugin.RefreshRegister();
+            await _settingService.SaveSettingAsync(settings);
+            await _testDataPlugin.RefreshRegisterAsync();
 
-            return Configure();
+            return await Configure();
         }
-        public IActionResult ClearLogFile(CustomerInterestsSettingsModel model)
+        public async Task<IActionResult> ClearLogFile(ConfigureModel model)
         {
-            if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                 return AccessDeniedView();
             logger.ClearLogFile();
             return RedirectToAction("Configure", "CustomerInterestsSettings", new { id = ("plugin.Misc.CustomerInterests") });
 
         }
-        public IActionResult GetLogFile()
+        public async Task<IActionResult> GetLogFile()
         {
-            if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                 return AccessDeniedView();
             string filename = logger.GetLogFilePath();
             if (System.IO.File.Exists(filename) == true)

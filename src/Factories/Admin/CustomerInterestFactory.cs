@@ -164,8 +164,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin
                 productId: productId,
                 storeId: searchModel.SearchStoreId,
                 customerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
-                startTimeUtc: startDateValue,
-                endTimeUtc: endDateValue,
+                createdFromUtc: startDateValue,
+                createdToUtc: endDateValue,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
 
@@ -233,8 +233,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin
                 productId,
                 storeId: searchModel.SearchStoreId,
                 customerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
-                startTimeUtc: startDateValue,
-                endTimeUtc: endDateValue,
+                createdFromUtc: startDateValue,
+                createdToUtc: endDateValue,
                 pageIndex: searchModel.Page - 1,
                 pageSize: searchModel.PageSize);
 

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.CustomerInterests.Models
 {
-    public class BestsellersReportLineModel : BaseNopModel
+    public record BestsellersReportLineModel : BaseNopModel
     {
         public int CustomerId { get; set; }
 

@@ -3,7 +3,7 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Misc.CustomerInterests.Models
 {
-    public class CustomerInterestsSettingsModel : BaseNopModel, ISettingsModel
+    public record CustomerInterestsSettingsModel : BaseNopModel, ISettingsModel
     {
         public int ActiveStoreScopeConfiguration { get; set; }
 

@@ -2,9 +2,9 @@ using System;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.ModelBinding;
 
-namespace MelveVo.Plugin.Misc.CustomerInterests.Models
+namespace MelveVo.Plugin.Misc.CustomerInterests.Models.Admin
 {
-    public class CustomerViewedProductsRecModel : BaseNopEntityModel
+    public record CustomerViewedProductModel : BaseNopEntityModel
     {
         [NopResourceDisplayName("Admin.Customers.OnlineCustomers.Fields.CustomerInfo")]
         public string CustomerInfo { get; set; }

@@ -7,7 +7,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace MelveVo.Plugin.Misc.CustomerInterests.Models
 {
-    public class DashboardContentModel : BaseNopModel, IAclSupportedModel
+    public record DashboardContentModel : BaseNopModel, IAclSupportedModel
     {
         public DashboardContentModel()
         {

@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Misc.CustomerInterest.Components;
 using MelveVo.Plugin.Misc.CustomerInterest.Components.Admin;
+using MelveVo.Plugin.Misc.CustomerInterests.Extensions;
 using MelveVo.Plugin.Misc.CustomerInterests.Logger;
 using MelveVo.Plugin.Misc.CustomerInterests.Security;
 using Nop.Core;
@@ -32,7 +33,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
 
         public override string GetConfigurationPageUrl()
         {
-            return (this._webHelper.GetStoreLocation(null)) + "Admin/CustomerInterest/Configure";
+            return (this._webHelper.GetStoreLocation(null)) + "Admin/CustomerInterestsSettings/Configure";
         }
 
         public Task<IList<string>> GetWidgetZonesAsync()
@@ -118,7 +119,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 Title = await localizationService.GetResourceAsync("admin.customerinterests.users"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/CustomerInterest/List",
+                Url = "Admin/CustomerInterestsAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "CustomerInterests.List",
@@ -130,7 +131,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 Title = await localizationService.GetResourceAsync("admin.customerinterests.records"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/CustomerInterest/CustomerInterestRecordList",
+                Url = "Admin/CustomerInterestsAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "CustomerInterests.ListRecord",
@@ -142,7 +143,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 Title = await localizationService.GetResourceAsync("admin.customerinterests.productsViewed"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/TopProducts/Products",
+                Url = "Admin/CustomerInterestsAdmin/List",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "CustomerInterests.Products",

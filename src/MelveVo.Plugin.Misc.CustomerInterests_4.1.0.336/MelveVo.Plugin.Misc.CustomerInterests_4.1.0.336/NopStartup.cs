@@ -7,7 +7,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MelveVo.Plugin.Misc.CustomerInterests.Logger;
 using MelveVo.Plugin.Misc.CustomerInterests.Services;
-using Nop.Web.Framework.Mvc.Routing;
 using Nop.Web.Framework.Infrastructure.Extensions;
 using Microsoft.AspNetCore.Mvc;
 namespace MelveVo.Plugin.Misc.CustomerInterests
@@ -18,6 +17,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
         {
             services.AddScoped<ICustomerInterestFactory, CustomerInterestFactory>();
             services.AddScoped<ICustomerInterestsService, CustomerInterestsService>();
+            services.AddTransient<TestDataPlugin>();
         }
 
         public void Configure(IApplicationBuilder application)

@@ -99,7 +99,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             var model = await _customerInterestFactory.PrepareDashboardContentSearchModelAsync(new DashboardContentSearchModel());
             await LICENSE_STATUS_WORKFLOW();
 
-            return View(DecorPluginTitle("Customer interest dashboard"), model);
+            ViewBag.PageTitle = DecorPluginTitle("Customer interest dashboard");
+            return View("~/Plugins/Misc.CustomerInterests/Views/List.cshtml", model);
         }
 
         public async Task<IActionResult> ClearAll()
@@ -120,7 +121,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
 
             var model = await _customerInterestFactory.PrepareCustomerViewedTypeSearchModelAsync(new CustomerViewedTypeSearchModel());
 
-            return View(DecorPluginTitle("Customer interest types"), model);
+            ViewBag.PageTitle = DecorPluginTitle("Customer interest types");
+            return View("~/Plugins/Misc.CustomerInterests/Views/ActivityTypeList.cshtml", model);
         }
 
 
@@ -255,12 +257,12 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
                 return AccessDeniedView();
 
             var items = await _customerInterestsService.GetAllCustomerViewedProductsRecAsync(
-                searchCustomerRoleIds: searchModel.SelectedCustomerRoleIds.ToArray(),
-                searchVendorId: searchModel.SearchVendorId,
+                customerRoleIds: searchModel.SelectedCustomerRoleIds.ToArray(),
+                vendorId: searchModel.SearchVendorId,
                 storeId: searchModel.SearchStoreId,
-                searchCustomerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
-                searchStartDate: searchModel.SearchStartDate,
-                searchEndDate: searchModel.SearchEndDate,
+                customerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
+                createdFromUtc: searchModel.SearchStartDate,
+                createdToUtc: searchModel.SearchEndDate,
                 pageIndex: 0,
                 pageSize: int.MaxValue - 10);
 

@@ -8,6 +8,7 @@ using Nop.Core.Domain.Customers;
 using Nop.Data;
 using MelveVo.Plugin.Misc.CustomerInterests.Domain;
 using LinqToDB;
+using LinqToDB.Async;
 
 namespace MelveVo.Plugin.Misc.CustomerInterests.Services
 {

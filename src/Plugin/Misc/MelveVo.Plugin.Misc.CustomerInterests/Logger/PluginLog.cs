@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Routing;
 using Nop.Core;
-using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Infrastructure;
 using Nop.Services.Cms;
@@ -203,5 +202,41 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Logger
             }
             return false;
         }
+    }
+
+    /// <summary>
+    /// The plug-in's names and dates
+    /// </summary>
+    public static class PluginLog
+    {
+        /// <summary>
+        /// The plug-in's system name and folder
+        /// </summary>
+        public const string SystemName = "Misc.CustomerInterests";
+
+        /// <summary>
+        /// The product name in the licence
+        /// </summary>
+        public const string SystemName2 = "CustomerInterests";
+
+        /// <summary>
+        /// The company and product name in the licence
+        /// </summary>
+        public const string SystemName2All = "MelveVo.CustomerInterests";
+
+        /// <summary>
+        /// The setting key of the serial number (CustomerInterestsSettings.SerialNumber)
+        /// </summary>
+        public const string SystemName3 = "customerinterestssettings.serialnumber";
+
+        /// <summary>
+        /// The company name in the licence
+        /// </summary>
+        public const string SystemName4 = "MelveVo";
+
+        /// <summary>
+        /// The release date of the nopCommerce version the plug-in is built for
+        /// </summary>
+        public static readonly DateTime NopCommerceReleaseDate = new DateTime(2024, 3, 19);
     }
 }

@@ -1,7 +1,5 @@
 using Nop.Services.Events;
-using Nop.Services.Topics;
 using Nop.Services.Localization;
-using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Security;
 
