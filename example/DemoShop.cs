@@ -62,6 +62,8 @@ public static class DemoShop
         {
             var record = await AddAsync(services, new PermissionRecord { Name = permission.Name, SystemName = permission.SystemName, Category = permission.Category });
             await AddAsync(services, new PermissionRecordCustomerRoleMapping { PermissionRecordId = record.Id, CustomerRoleId = roles[NopCustomerDefaults.AdministratorsRoleName].Id });
+            if (permission != StandardPermissionProvider.ManageCustomers)
+                await AddAsync(services, new PermissionRecordCustomerRoleMapping { PermissionRecordId = record.Id, CustomerRoleId = roles[NopCustomerDefaults.VendorsRoleName].Id });
         }
 
         foreach (var (name, value) in new Dictionary<string, string>

@@ -373,6 +373,34 @@ namespace Nop.Services.Catalog
     }
 }
 
+namespace Nop.Services.Catalog
+{
+    public interface IManufacturerService
+    {
+        Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId);
+        Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId);
+    }
+
+    public class ManufacturerService : IManufacturerService
+    {
+        private readonly IRepository<ProductManufacturer> _productManufacturerRepository;
+        private readonly IRepository<Manufacturer> _manufacturerRepository;
+
+        public ManufacturerService(IRepository<ProductManufacturer> productManufacturerRepository, IRepository<Manufacturer> manufacturerRepository)
+        {
+            _productManufacturerRepository = productManufacturerRepository;
+            _manufacturerRepository = manufacturerRepository;
+        }
+
+        public virtual async Task<IList<ProductManufacturer>> GetProductManufacturersByProductIdAsync(int productId)
+        {
+            return await _productManufacturerRepository.Table.Where(pm => pm.ProductId == productId).OrderBy(pm => pm.Id).ToListAsync();
+        }
+
+        public virtual Task<Manufacturer> GetManufacturerByIdAsync(int manufacturerId) => _manufacturerRepository.GetByIdAsync(manufacturerId);
+    }
+}
+
 namespace Nop.Services.Stores
 {
     public interface IStoreService

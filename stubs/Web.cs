@@ -174,6 +174,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             services.AddScoped<Nop.Services.Security.IPermissionService, Nop.Services.Security.PermissionService>();
             services.AddScoped<Nop.Services.Customers.ICustomerService, Nop.Services.Customers.CustomerService>();
             services.AddScoped<Nop.Services.Catalog.IProductService, Nop.Services.Catalog.ProductService>();
+            services.AddScoped<Nop.Services.Catalog.IManufacturerService, Nop.Services.Catalog.ManufacturerService>();
             services.AddScoped<Nop.Services.Stores.IStoreService, Nop.Services.Stores.StoreService>();
             services.AddScoped<Nop.Services.Vendors.IVendorService, Nop.Services.Vendors.VendorService>();
             services.AddScoped<Nop.Services.Helpers.IDateTimeHelper, Nop.Services.Helpers.DateTimeHelper>();

@@ -64,6 +64,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             };
 
             await _nopCaptchaService.InsertCustomerViewedProductRecAsync(customerViewedProductRec);
+            await _nopCaptchaService.ClearAllLogAsync(false);
 
             return Json(new { success = true, Id = customerViewedProductRec.Id });
         }

@@ -9,10 +9,15 @@ using MelveVo.Plugin.Misc.CustomerInterests.Logger;
 using MelveVo.Plugin.Misc.CustomerInterests.Models.Admin;
 using MelveVo.Plugin.Misc.CustomerInterests.Services;
 using Microsoft.AspNetCore.Mvc;
+using Nop.Core.Domain.Customers;
 using Nop.Services.Catalog;
+using Nop.Services.Common;
+using Nop.Services.Customers;
+using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Security;
+using Nop.Services.Stores;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc;
@@ -30,6 +35,11 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
         private readonly IPermissionService _permissionService;
         private readonly CustomerInterestsSettings _customerInterestsSettings;
         private readonly IProductService _productService;
+        private readonly ICustomerService _customerService;
+        private readonly IDateTimeHelper _dateTimeHelper;
+        private readonly IStoreService _storeService;
+        private readonly IGenericAttributeService _genericAttributeService;
+        private readonly IManufacturerService _manufacturerService;
         private readonly Nop.Core.IWorkContext _workContext;
         private readonly TestDataPlugin _testDataPlugin;
         private readonly ZENDATRALogger _zendaTraLogger;
@@ -42,7 +52,12 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
                                       INotificationService notificationService,
                                       IPermissionService permissionService, CustomerInterestsSettings customerInterestssettings,
                                       IProductService productService,
-            Nop.Core.IWorkContext workContext)
+            Nop.Core.IWorkContext workContext,
+            ICustomerService customerService,
+            IDateTimeHelper dateTimeHelper,
+            IStoreService storeService,
+            IGenericAttributeService genericAttributeService,
+            IManufacturerService manufacturerService)
         {
             _customerInterestFactory = customerInterestFactory;
             _customerInterestsService = customerInterestsService;
@@ -52,6 +67,11 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             _customerInterestsSettings = customerInterestssettings;
             _productService = productService;
             _workContext = workContext;
+            _customerService = customerService;
+            _dateTimeHelper = dateTimeHelper;
+            _storeService = storeService;
+            _genericAttributeService = genericAttributeService;
+            _manufacturerService = manufacturerService;
             _testDataPlugin = new TestDataPlugin();
             _showDebugInfo = _customerInterestsSettings.showDebugInfo;
             _zendaTraLogger = new ZENDATRALogger(_showDebugInfo);
@@ -89,6 +109,11 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
                 if (_testDataPlugin.IsRegisted) return;
                 this.ErrorNotification(await _localizationService.GetResourceAsync("All.UnregistedFunctionality"));
             }
+        }
+
+        public IActionResult Index()
+        {
+            return RedirectToAction("List");
         }
 
         public async Task<IActionResult> List()
@@ -298,6 +323,134 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             catch (Exception exc)
             {
                 this.ErrorNotification(exc.Message);
+                return RedirectToAction("List");
+            }
+        }
+
+        public async Task<IActionResult> ExportCsvCustom()
+        {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedView();
+
+            var exportList = await _customerInterestsService.GetAllCustomerViewedProductsRecAsync(pageIndex: 0, pageSize: 2147483637);
+
+            try
+            {
+                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                MemoryStream ms = new MemoryStream();
+                using (CsvFileWriter writer = new CsvFileWriter(ms))
+                {
+                    CsvRow row = new CsvRow();
+                    row.Add("FullName");
+                    row.Add("Active");
+                    row.Add("Company");
+                    row.Add("Email");
+                    row.Add("Phone");
+                    row.Add("Zip");
+                    row.Add("CustomerRoles");
+                    row.Add("CreatedDate");
+                    row.Add("LastVisit");
+                    row.Add("Store");
+                    row.Add("LastIP");
+                    row.Add("ActivityType");
+                    row.Add("ProductName");
+                    row.Add("ProductSKU");
+                    row.Add("Manufacturer");
+                    row.Add("CreatedOn");
+                    row.Add("StoreName");
+
+                    await writer.WriteRowAsync(row);
+
+                    foreach (var c in exportList)
+                    {
+                        row = new CsvRow();
+
+                        var customer = await _customerService.GetCustomerByIdAsync(c.CustomerId);
+
+                        //customer info
+                        if (customer != null && await _customerService.IsRegisteredAsync(customer))
+                        {
+                            string firstName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.FirstNameAttribute);
+                            string lastName = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.LastNameAttribute);
+                            string company = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.CompanyAttribute);
+                            string phone = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.PhoneAttribute);
+                            string zipPostalCode = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.ZipPostalCodeAttribute);
+                            row.Add(firstName + " " + lastName);
+                            row.Add(string.Format("{0:G}", customer.Active));
+                            row.Add(company ?? "");
+                            row.Add(customer.Email ?? "");
+                            row.Add(phone ?? "");
+                            row.Add(zipPostalCode ?? "");
+                            row.Add(string.Join(", ", (await _customerService.GetCustomerRolesAsync(customer)).Select(r => r.Name)) ?? "");
+                        }
+                        else
+                        {
+                            row.Add("Guest");
+                            row.Add("No");
+                            row.Add("");
+                            row.Add("");
+                            row.Add("");
+                            row.Add("");
+                            row.Add("Guest");
+                        }
+
+                        if (customer != null)
+                        {
+                            var createdOn = await _dateTimeHelper.ConvertToUserTimeAsync(customer.CreatedOnUtc, DateTimeKind.Utc);
+                            var lastVisit = await _dateTimeHelper.ConvertToUserTimeAsync(customer.LastActivityDateUtc, DateTimeKind.Utc);
+
+                            row.Add(string.Format("{0:G}", createdOn));
+                            row.Add(string.Format("{0:G}", lastVisit));
+                            row.Add((await _storeService.GetStoreByIdAsync(customer.RegisteredInStoreId))?.Name ?? "");
+                            row.Add(customer.LastIpAddress ?? "");
+                        }
+                        else
+                        {
+                            row.Add("");
+                            row.Add("");
+                            row.Add("");
+                            row.Add("");
+                        }
+
+                        row.Add((await _customerInterestsService.GetCustomerViewedTypeByIdAsync(c.CustomerViewedTypeId))?.Name);
+                        var productName = "";
+                        var productSku = "";
+                        var productManu = "";
+
+                        if (c.ProductId > 0)
+                        {
+                            var product = await _productService.GetProductByIdAsync(c.ProductId);
+                            if (product != null)
+                            {
+                                productName = product.Name;
+                                var productManufacturer = (await _manufacturerService.GetProductManufacturersByProductIdAsync(product.Id)).FirstOrDefault();
+                                productManu = (await _manufacturerService.GetManufacturerByIdAsync(productManufacturer?.ManufacturerId ?? 0))?.Name;
+                                productSku = product.Sku;
+                            }
+                            else
+                            {
+                                productName = "Product deleted";
+                            }
+                        }
+
+                        row.Add(productName);
+                        row.Add(productSku);
+                        row.Add(productManu);
+
+                        var createdOn_ = await _dateTimeHelper.ConvertToUserTimeAsync(c.CreatedOnUtc, DateTimeKind.Utc);
+                        row.Add(string.Format("{0:G}", createdOn_));
+
+                        row.Add((await _storeService.GetStoreByIdAsync(c.StoreId))?.Name ?? "");
+
+                        await writer.WriteRowAsync(row);
+                    }
+                }
+
+                return File(ms.ToArray(), "text/csv", tTime);
+            }
+            catch (Exception ex)
+            {
+                ErrorNotification(ex.Message);
                 return RedirectToAction("List");
             }
         }
