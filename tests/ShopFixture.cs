@@ -1,4 +1,9 @@
 using System.Net;
+using System.Text.Json;
+using MelveVo.Plugin.Misc.CustomerInterests;
+using MelveVo.Plugin.Misc.CustomerInterests.Domain;
+using Nop.Data;
+using Nop.Services.Configuration;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -62,6 +67,49 @@ public class ShopFixture : IAsyncLifetime
         _ = Factory.Server;
         using var scope = EngineContext.Current.BeginScope();
         return await action(scope.ServiceProvider);
+    }
+
+    /// <summary>
+    /// Changes the plug-in's settings
+    /// </summary>
+    public Task SettingsAsync(Action<CustomerInterestsSettings> change) => InScopeAsync(async services =>
+    {
+        var settingService = services.GetRequiredService<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<CustomerInterestsSettings>();
+        change(settings);
+        await settingService.SaveSettingAsync(settings);
+        return 0;
+    });
+
+    /// <summary>
+    /// Replaces every record by the given ones
+    /// </summary>
+    public Task RecordsAsync(params CustomerViewedProductRec[] records) => InScopeAsync(async services =>
+    {
+        var repository = services.GetRequiredService<IRepository<CustomerViewedProductRec>>();
+        await repository.TruncateAsync();
+        foreach (var record in records)
+        {
+            record.StoreId = record.StoreId == 0 ? 1 : record.StoreId;
+            record.CustomerViewedTypeId = record.CustomerViewedTypeId == 0 ? 1 : record.CustomerViewedTypeId;
+            record.CreatedOnUtc = record.CreatedOnUtc == default ? DateTime.UtcNow : record.CreatedOnUtc;
+            record.LastIpAddress ??= "10.1.2.3";
+            await repository.InsertAsync(record);
+        }
+        return 0;
+    });
+
+    public Task<List<CustomerViewedProductRec>> StoredRecordsAsync() => InScopeAsync(services =>
+        Task.FromResult(services.GetRequiredService<IRepository<CustomerViewedProductRec>>().Table.OrderBy(r => r.Id).ToList()));
+
+    /// <summary>
+    /// Posts a grid's search and answers its rows
+    /// </summary>
+    public static async Task<JsonElement> GridAsync(HttpClient client, string action, params (string Key, string Value)[] values)
+    {
+        var response = await client.PostFormAsync("/Admin/CustomerInterestsAdmin/" + action, values.Append(("Length", "15")).ToArray());
+        var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        return json.TryGetProperty("data", out var data) ? data : json;
     }
 
     private class LoopbackStartupFilter : IStartupFilter
