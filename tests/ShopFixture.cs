@@ -107,7 +107,7 @@ public class ShopFixture : IAsyncLifetime
     /// </summary>
     public static async Task<JsonElement> GridAsync(HttpClient client, string action, params (string Key, string Value)[] values)
     {
-        var response = await client.PostFormAsync("/Admin/CustomerInterestsAdmin/" + action, values.Append(("Length", "15")).ToArray());
+        var response = await client.PostFormAsync("/Admin/CustomerInterestsAdmin/" + action, values.Any(v => v.Key == "Length") ? values : values.Append(("Length", "15")).ToArray());
         var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
         return json.TryGetProperty("data", out var data) ? data : json;
     }
