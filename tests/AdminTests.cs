@@ -1,6 +1,12 @@
 using System.Net;
 using System.Text.Json;
+using LinqToDB;
+using LinqToDB.Async;
 using MelveVo.Plugin.Misc.CustomerInterests.Domain;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Localization;
+using Nop.Data;
+using Nop.Services.Localization;
 
 namespace CustomerInterests.Tests;
 
@@ -123,10 +129,12 @@ public class AdminTests
     {
         var admin = await AdminAsync();
         await _shop.SettingsAsync(s => s.KeepLogsDays = 12);
+        await _shop.InScopeAsync(services => services.GetRequiredService<IRepository<LocaleStringResource>>().Table.Where(r => r.ResourceName == "admin.customerinterests").DeleteAsync());
         var page = await admin.GetStringAsync("/Admin/CustomerInterestsSettings/Configure");
         Assert.Contains("name=\"KeepLogsDays\" type=\"number\" value=\"12\"", page);
         Assert.Contains("<span id=\"store-url\">localhost</span>", page);
         Assert.Contains("Not registered", page);
+        Assert.Equal("Customer interests", await _shop.InScopeAsync(services => services.GetRequiredService<ILocalizationService>().GetResourceAsync("admin.customerinterests")));
 
         await admin.PostFormAsync("/Admin/CustomerInterestsSettings/Configure", ("Enabled", "true"), ("MaximumRecords", "0"), ("MinimumSeconds", "0"), ("MaximumSeconds", "1"), ("KeepLogsDays", "5"));
         await _shop.SettingsAsync(s => Assert.Equal((true, 100000, 3, 300, 5), (s.Enabled, s.MaximumRecords, s.MinimumSeconds, s.MaximumSeconds, s.KeepLogsDays)));

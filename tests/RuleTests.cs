@@ -1,4 +1,4 @@
-using System.Text;
+using System.Text.Json;
 using MelveVo.Plugin.Misc.CustomerInterests.Domain;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
@@ -35,6 +35,8 @@ public class RuleTests
 
         Assert.Equal(new[] { 2, 4 }, await ProductIdsAsync(admin, ("SearchCustomerEmail", "jane@example.com")));
         Assert.Equal(new[] { 2 }, await ProductIdsAsync(admin, ("SearchProductSKU", "SKU-MUG")));
+        foreach (var unknown in new[] { ("SearchCustomerEmail", "nobody@example.com"), ("SearchProductSKU", "NO-SKU") })
+            Assert.Equal(JsonValueKind.Array, (await ShopFixture.GridAsync(admin, "BriefReportList", unknown)).ValueKind);
         Assert.Equal(new[] { 1, 3, 4 }, await ProductIdsAsync(admin, ("SearchStartDate", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"))));
         Assert.Equal(new[] { 2 }, await ProductIdsAsync(admin, ("SearchEndDate", DateTime.UtcNow.AddDays(-10).ToString("yyyy-MM-dd"))));
         Assert.Equal(new[] { 3 }, await ProductIdsAsync(admin, ("SearchStoreId", "2")));

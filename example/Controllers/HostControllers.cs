@@ -63,7 +63,8 @@ namespace CustomerInterests.Example.Controllers
             if (customer == null)
                 Response.Cookies.Delete(WebWorkContext.CustomerCookieName);
             else
-                Response.Cookies.Append(WebWorkContext.CustomerCookieName, customer.CustomerGuid.ToString());
+                Response.Cookies.Append(WebWorkContext.CustomerCookieName, customer.CustomerGuid.ToString(),
+                    new CookieOptions { HttpOnly = true, Expires = DateTimeOffset.UtcNow.AddYears(1) });
             return RedirectToAction("Index", "Home");
         }
     }
