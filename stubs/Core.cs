@@ -1,5 +1,4 @@
 // Stand-in for nopCommerce: the core types (entities, paging, contexts, engine) that the plug-in calls.
-using System.Collections;
 using System.Reflection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -23,10 +22,7 @@ namespace Nop.Core
 
     public interface IPagedList<T> : IList<T>
     {
-        int PageIndex { get; }
-        int PageSize { get; }
         int TotalCount { get; }
-        int TotalPages { get; }
     }
 
     /// <summary>
@@ -38,16 +34,10 @@ namespace Nop.Core
         {
             pageSize = Math.Max(pageSize, 1);
             TotalCount = totalCount ?? source.Count;
-            TotalPages = TotalCount / pageSize + (TotalCount % pageSize > 0 ? 1 : 0);
-            PageSize = pageSize;
-            PageIndex = pageIndex;
             AddRange(totalCount != null ? source : source.Skip(pageIndex * pageSize).Take(pageSize));
         }
 
-        public int PageIndex { get; }
-        public int PageSize { get; }
         public int TotalCount { get; }
-        public int TotalPages { get; }
     }
 
     public static class MimeTypes

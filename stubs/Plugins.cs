@@ -18,7 +18,6 @@ namespace Nop.Services.Plugins
     {
         public string SystemName { get; set; }
         public string FriendlyName { get; set; }
-        public string Group { get; set; }
         public string Version { get; set; }
         public string FileName { get; set; }
         public Type PluginType { get; set; }

@@ -167,19 +167,16 @@ namespace Nop.Web.Framework.Models
 
         public int PageSize => Length;
 
-        public string AvailablePageSizes { get; set; }
-
         public string Draw { get; set; }
 
         public int Start { get; set; }
 
         public int Length { get; set; }
 
-        public void SetGridPageSize(int pageSize = 15, string availablePageSizes = "7, 15, 20, 50, 100")
+        public void SetGridPageSize(int pageSize = 15)
         {
             Start = 0;
             Length = pageSize;
-            AvailablePageSizes = availablePageSizes;
         }
     }
 
