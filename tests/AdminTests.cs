@@ -182,6 +182,7 @@ public class AdminTests
         Assert.Contains("/Admin/CustomerInterestsSettings/Configure\">Configure</a>", home);
         Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/Admin/CustomerInterestsAdmin/List")).StatusCode);
         Assert.Equal(HttpStatusCode.Redirect, (await (await _shop.ClientAsync("jane@example.com")).GetAsync("/Admin")).StatusCode);
+        Assert.DoesNotContain("MelveVo", await (await _shop.ClientAsync("vendor@example.com")).GetStringAsync("/Admin"));
     }
 
     [Fact]
