@@ -69,7 +69,8 @@ public class PublicTests
     {
         await _shop.SettingsAsync(s => s.Enabled = true);
         await _shop.RecordsAsync(new() { ProductId = 1 }, new() { ProductId = 2 });
-        var (first, second) = ((await _shop.StoredRecordsAsync())[0].Id, (await _shop.StoredRecordsAsync())[1].Id);
+        var records = await _shop.StoredRecordsAsync();
+        var (first, second) = (records[0].Id, records[1].Id);
         var client = await _shop.ClientAsync();
 
         await client.PostFormAsync("/CustomerInterest/DeleteCustomerTracking", ("id", "0"));
