@@ -65,11 +65,14 @@ public class AdminTests
     }
 
     [Fact]
-    public async Task ExportCsv_DownloadsTheFilteredRecords()
+    public async Task ExportCsv_DownloadsTheFilteredRecords_TheEndDateIncluded()
     {
-        await _shop.RecordsAsync(new() { CustomerId = 2, ProductId = 2 }, new() { CustomerId = 2, ProductId = 3, StoreId = 2 });
+        await _shop.RecordsAsync(new() { CustomerId = 2, ProductId = 2 }, new() { CustomerId = 2, ProductId = 3, StoreId = 2 },
+            new() { CustomerId = 2, ProductId = 1, CreatedOnUtc = DateTime.UtcNow.AddDays(-3) });
+        var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
 
-        var response = await (await AdminAsync()).PostFormAsync("/Admin/CustomerInterestsAdmin/List", ("exportcsvselected", "true"), ("SearchStoreId", "1"));
+        var response = await (await AdminAsync()).PostFormAsync("/Admin/CustomerInterestsAdmin/List", ("exportcsvselected", "true"), ("SearchStoreId", "1"),
+            ("SearchStartDate", today), ("SearchEndDate", today));
 
         Assert.Equal("text/csv", response.Content.Headers.ContentType.MediaType);
         var line = Assert.Single((await response.Content.ReadAsStringAsync()).Trim('\uFEFF').Split('\n', StringSplitOptions.RemoveEmptyEntries));
@@ -93,12 +96,14 @@ public class AdminTests
     }
 
     [Fact]
-    public async Task ClearAll_EmptiesBothGrids()
+    public async Task ClearAll_EmptiesBothGrids_OnAPostOnly()
     {
         await _shop.RecordsAsync(new CustomerViewedProductRec { CustomerId = 2, ProductId = 2 });
         var admin = await AdminAsync();
 
-        Assert.Equal(HttpStatusCode.Redirect, (await admin.GetAsync("/Admin/CustomerInterestsAdmin/ClearAll")).StatusCode);
+        await admin.GetAsync("/Admin/CustomerInterestsAdmin/ClearAll");
+        Assert.Single(await _shop.StoredRecordsAsync());
+        Assert.Equal(HttpStatusCode.Redirect, (await admin.PostFormAsync("/Admin/CustomerInterestsAdmin/ClearAll")).StatusCode);
 
         Assert.Empty((await ShopFixture.GridAsync(admin, "BriefReportList")).EnumerateArray());
         Assert.Empty((await ShopFixture.GridAsync(admin, "BestsellersBriefReportByQuantityList")).EnumerateArray());
@@ -195,13 +200,13 @@ public class AdminTests
     public async Task EveryAdminAction_AnswersAccessDeniedToAGuest()
     {
         var guest = await _shop.ClientAsync();
-        foreach (var url in new[] { "CustomerInterestsAdmin/List", "CustomerInterestsAdmin/ClearAll", "CustomerInterestsAdmin/ActivityTypeList", "CustomerInterestsAdmin/ExportCsvCustom",
+        foreach (var url in new[] { "CustomerInterestsAdmin/List", "CustomerInterestsAdmin/ActivityTypeList", "CustomerInterestsAdmin/ExportCsvCustom",
             "CustomerInterestsSettings/Configure", "CustomerInterestsSettings/GetLogFile", "CustomerInterestsSettings/ClearLogFile" })
         {
             var response = await guest.GetAsync("/Admin/" + url);
             Assert.StartsWith("/Admin/Security/AccessDenied", response.Headers.Location?.OriginalString);
         }
-        foreach (var url in new[] { "ActivityTypeListPost", "ActivityTypeListAdd", "ActivityTypeListUpdate", "ActivityTypeListDelete", "BriefReportList", "BestsellersBriefReportByQuantityList", "List" })
+        foreach (var url in new[] { "ClearAll", "ActivityTypeListPost", "ActivityTypeListAdd", "ActivityTypeListUpdate", "ActivityTypeListDelete", "BriefReportList", "BestsellersBriefReportByQuantityList", "List" })
         {
             var response = await guest.PostFormAsync("/Admin/CustomerInterestsAdmin/" + url, ("exportcsvselected", "true"), ("id", "1"));
             Assert.StartsWith("/Admin/Security/AccessDenied", response.Headers.Location?.OriginalString);

@@ -65,20 +65,21 @@ public class PublicTests
     }
 
     [Fact]
-    public async Task DeleteCustomerTracking_RemovesTheRecord_ButNotForAZeroIdOrWhileDisabled()
+    public async Task DeleteCustomerTracking_RemovesTheVisitorsRecord_ButNotForAZeroIdAnotherCustomersRecordOrWhileDisabled()
     {
         await _shop.SettingsAsync(s => s.Enabled = true);
-        await _shop.RecordsAsync(new() { ProductId = 1 }, new() { ProductId = 2 });
+        await _shop.RecordsAsync(new() { CustomerId = 2, ProductId = 1 }, new() { CustomerId = 2, ProductId = 2 }, new() { CustomerId = 1, ProductId = 3 });
         var records = await _shop.StoredRecordsAsync();
-        var (first, second) = (records[0].Id, records[1].Id);
-        var client = await _shop.ClientAsync();
+        var (first, second, others) = (records[0].Id, records[1].Id, records[2].Id);
+        var client = await _shop.ClientAsync("jane@example.com");
 
         await client.PostFormAsync("/CustomerInterest/DeleteCustomerTracking", ("id", "0"));
         await client.PostFormAsync("/CustomerInterest/DeleteCustomerTracking", ("id", first.ToString()));
-        Assert.Equal(second, Assert.Single(await _shop.StoredRecordsAsync()).Id);
+        await client.PostFormAsync("/CustomerInterest/DeleteCustomerTracking", ("id", others.ToString()));
+        Assert.Equal(new[] { second, others }, (await _shop.StoredRecordsAsync()).Select(r => r.Id));
 
         await _shop.SettingsAsync(s => s.Enabled = false);
         await client.PostFormAsync("/CustomerInterest/DeleteCustomerTracking", ("id", second.ToString()));
-        Assert.Single(await _shop.StoredRecordsAsync());
+        Assert.Equal(2, (await _shop.StoredRecordsAsync()).Count);
     }
 }

@@ -60,10 +60,12 @@ public class RuleTests
             Assert.Single((await ShopFixture.GridAsync(vendor, grid, ("ProductId", "2"))).EnumerateArray());
             Assert.Contains("permission", (await ShopFixture.GridAsync(vendor, grid, ("ProductId", "3"))).GetProperty("error").GetString());
             Assert.Contains("permission", (await ShopFixture.GridAsync(vendor, grid, ("CustomerId", "2"))).GetProperty("error").GetString());
+            Assert.Contains("permission", (await ShopFixture.GridAsync(vendor, grid)).GetProperty("error").GetString());
         }
         Assert.Contains("permission", (await ShopFixture.GridAsync(vendor, "ActivityTypeListPost")).GetProperty("error").GetString());
-        foreach (var url in new[] { "CustomerInterestsAdmin/List", "CustomerInterestsAdmin/ClearAll", "CustomerInterestsSettings/Configure" })
+        foreach (var url in new[] { "CustomerInterestsAdmin/List", "CustomerInterestsSettings/Configure" })
             Assert.StartsWith("/Admin/Security/AccessDenied", (await vendor.GetAsync("/Admin/" + url)).Headers.Location.OriginalString);
+        Assert.StartsWith("/Admin/Security/AccessDenied", (await vendor.PostFormAsync("/Admin/CustomerInterestsAdmin/ClearAll")).Headers.Location.OriginalString);
     }
 
     [Fact]

@@ -111,7 +111,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
         {
             if (_showDebugInfo)
             {
-                _zendatraLogger.LogMessage(Text);
+                _zendatraLogger.LogMessageAsync(Text).Wait();
             }
         }
 
@@ -281,6 +281,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             return View(GetTemplate("CustomerInterests"), model);
         }
 
+        [HttpPost]
         public IActionResult ClearAll()
         {
             if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
@@ -328,7 +329,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             if (!ModelState.IsValid)
                 return Json(new DataSourceResult { Errors = ModelState.SerializeErrors() });
 
-            var rate = _customerInterestsService.GetCustomerViewedTypeById(model.Id);
+            var rate = _customerInterestsService.GetCustomerViewedTypeById(model.Id)
+                ?? throw new ArgumentException("No rate found with the specified id", nameof(model.Id));
             rate.Name = model.Name;
             _customerInterestsService.UpdateCustomerViewedType(rate);
 
@@ -412,6 +414,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
             DateTime? endDateValue = (model.EndDate == null) ? null
                             : (DateTime?)_dateTimeHelper.ConvertToUtcTime(model.EndDate.Value, _dateTimeHelper.CurrentTimeZone).AddDays(1);
+
+            if (model.CustomerId == 0 && model.ProductId == 0 && !_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedKendoGridJson();
 
             int? customerId = null;
             if (model.CustomerId != 0)
@@ -519,6 +524,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             DateTime? endDateValue = (model.EndDate == null) ? null
                             : (DateTime?)_dateTimeHelper.ConvertToUtcTime(model.EndDate.Value, _dateTimeHelper.CurrentTimeZone).AddDays(1);
 
+            if (model.CustomerId == 0 && model.ProductId == 0 && !_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
+                return AccessDeniedKendoGridJson();
+
             int? customerId = null;
             if (model.CustomerId != 0)
             {
@@ -600,8 +608,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                         storeId: searchModel.StoreId,
                         customerViewedTypeId: searchModel.CustomerViewedTypeId,
                         customerAttributeValueId: searchModel.SearchCustomerAttributeValueId,
-                        createdFromUtc: searchModel.StartDate,
-                        createdToUtc: searchModel.EndDate,
+                        createdFromUtc: (searchModel.StartDate == null) ? null : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.StartDate.Value, _dateTimeHelper.CurrentTimeZone),
+                        createdToUtc: (searchModel.EndDate == null) ? null : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.EndDate.Value, _dateTimeHelper.CurrentTimeZone).AddDays(1),
                         pageIndex: 0,
                         pageSize: 2147483637);
 
@@ -657,7 +665,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
             try
             {
-                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 MemoryStream ms = new MemoryStream();
                 using (CsvFileWriter writer = new CsvFileWriter(ms))
                 {

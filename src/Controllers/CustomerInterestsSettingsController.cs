@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                 settings.MinimumSeconds = 3;
 
             if (settings.MaximumSeconds <= settings.MinimumSeconds)
-                settings.MaximumSeconds=300;
+                settings.MaximumSeconds = Math.Max(300, settings.MinimumSeconds + 1);
 
 
             await _settingService.SaveSettingAsync(settings);

@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories
 
         private void logDebugInfo(string msg) {
             if (_showDebugInfo) {
-                _zendaTraLogger.LogMessage(msg);
+                _zendaTraLogger.LogMessageAsync(msg).Wait();
             }
         }
         #endregion

@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Logger
                     return;
                 }
 
-                message = string.Format("{0}: {1}\r\n{2}", DateTime.Now.ToString("dd MMM yyyy hh:mm:ss"), System.Environment.NewLine, message);
+                message = string.Format("{0}: {1}\r\n{2}", DateTime.Now.ToString("dd MMM yyyy HH:mm:ss"), System.Environment.NewLine, message);
                 try
                 {
                     if (_fileProvider.FileExists(_fileLog) && (_fileProvider.FileLength(_fileLog) > 10485760))

@@ -83,7 +83,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
             var customerViewedProductRec = await _nopCaptchaService.GetCustomerViewedProductRecAsync(id);
 
-            if (customerViewedProductRec != null)
+            if (customerViewedProductRec != null && customerViewedProductRec.CustomerId == (await _workContext.GetCurrentCustomerAsync()).Id)
                 await _nopCaptchaService.DeleteCustomerViewedProductRecAsync(customerViewedProductRec);
 
             return Ok("");

@@ -72,15 +72,15 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
             var ts13 = EngineContext.Current.Resolve<ILocalizationService>()
                 .GetResource("Admin.MelveVo.Plugin.Misc.CustomerInterests.Dashboard");
 
-            var ts11 = string.Format("Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?SearchProductId={0}", recordId);
+            var ts11 = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?SearchProductId={0}", recordId);
             if (Param == "CustomerId")
             {
-                ts11 = string.Format("Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?searchCustomerId={0}", recordId);
+                ts11 = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?searchCustomerId={0}", recordId);
             }
             var linkClass = "customerinterests-link";
 
             string ts1 = string.Format("<a class = \"{0}\" href = \"{1}\" target = \"_blank\" >{2}</a>", linkClass, ts11, ts13);
-            string ts2 = string.Format("<a class = \"{0}\" href = \"Admin/CustomerInterestsPlugin/Configure\" target = \"_blank\" >Plugin-Config</a>", linkClass);
+            string ts2 = string.Format("<a class = \"{0}\" href = \"/Admin/CustomerInterestsSettings/Configure\" target = \"_blank\" >Plugin-Config</a>", linkClass);
 
             var sb = new StringBuilder();
             sb.AppendLine("<script>$(document).ready(function() {");

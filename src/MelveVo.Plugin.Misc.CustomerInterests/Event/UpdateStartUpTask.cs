@@ -35,7 +35,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
 
                 //add permissions
                 var permissionProvider = EngineContext.Current.Resolve<IPermissionService>();
-                if (permissionProvider.GetPermissionRecordBySystemName("MelveVo.CustomerInterests") == null)
+                if (permissionProvider.GetPermissionRecordBySystemName(CustomerInterestPermissionProvider.AuditCustomerActivity.SystemName) == null)
                     permissionProvider.InstallPermissions(new CustomerInterestPermissionProvider());
             }
         }

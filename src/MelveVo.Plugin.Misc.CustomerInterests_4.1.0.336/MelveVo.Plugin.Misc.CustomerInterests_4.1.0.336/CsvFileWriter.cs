@@ -33,7 +33,9 @@ public class CsvFileWriter : StreamWriter
                 if (!string.IsNullOrEmpty(scopeValue) && scopeValue.IndexOfAny(new[]
                 {
                     '\"',
-                    ','
+                    ',',
+                    '\r',
+                    '\n'
                 }) != -1)
                 {
                     builder.AppendFormat("\"{0}\"", scopeValue.Replace("\"", "\"\""));

@@ -131,7 +131,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 Title = await localizationService.GetResourceAsync("admin.customerinterests.records"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/CustomerInterestsAdmin/List",
+                Url = "Admin/CustomerInterestsAdmin/List#records-grid",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "CustomerInterests.ListRecord",
@@ -143,7 +143,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 Title = await localizationService.GetResourceAsync("admin.customerinterests.productsViewed"),
                 ControllerName = "",
                 ActionName = "",
-                Url = "Admin/CustomerInterestsAdmin/List",
+                Url = "Admin/CustomerInterestsAdmin/List#products-grid",
                 Visible = true,
                 RouteValues = new RouteValueDictionary() { { "area", null } },
                 SystemName = "CustomerInterests.Products",
@@ -224,7 +224,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 var permissionService = EngineContext.Current.Resolve<IPermissionService>();
                 var permissionRecords = await permissionService.GetAllPermissionRecordsAsync();
                 //check whether some permissions are not installed yet (try to find at least one new permission)
-                if (!permissionRecords.Any(p => p.SystemName == "PreviewSiteCDN"))
+                if (!permissionRecords.Any(p => p.SystemName == CustomerInterestPermissionProvider.AuditCustomerActivity.SystemName))
                 {
                     await permissionService.InstallPermissionsAsync(new CustomerInterestPermissionProvider());
                 }

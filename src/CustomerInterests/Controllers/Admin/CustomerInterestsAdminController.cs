@@ -128,6 +128,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             return View("~/Plugins/Misc.CustomerInterests/Views/List.cshtml", model);
         }
 
+        [HttpPost]
         public async Task<IActionResult> ClearAll()
         {
 
@@ -171,7 +172,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             if (!ModelState.IsValid)
                 return ErrorJson(ModelState.SerializeErrors());
 
-            var activityType = await _customerInterestsService.GetCustomerViewedTypeByIdAsync(model.Id);
+            var activityType = await _customerInterestsService.GetCustomerViewedTypeByIdAsync(model.Id) ?? throw new ArgumentException("No activity type found with the specified id", nameof(model.Id));
             activityType.Name = model.Name;
 
             await _customerInterestsService.UpdateCustomerViewedTypeAsync(activityType);
@@ -215,7 +216,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
         [HttpPost]
         public async Task<IActionResult> BestsellersBriefReportByQuantityList(DashboardContentSearchModel searchModel)
         {
-            if (searchModel.CustomerId != 0)
+            if (searchModel.CustomerId != 0 || searchModel.ProductId == 0)
             {
                 if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                     return await AccessDeniedDataTablesJson();
@@ -246,7 +247,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
         public async Task<IActionResult> BriefReportList(DashboardContentSearchModel searchModel)
         {
 
-            if (searchModel.CustomerId != 0)
+            if (searchModel.CustomerId != 0 || searchModel.ProductId == 0)
             {
                 if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageCustomers))
                     return await AccessDeniedDataTablesJson();
@@ -286,8 +287,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
                 vendorId: searchModel.SearchVendorId,
                 storeId: searchModel.SearchStoreId,
                 customerViewedTypeId: searchModel.SearchCustomerViewedTypeId,
-                createdFromUtc: searchModel.SearchStartDate,
-                createdToUtc: searchModel.SearchEndDate,
+                createdFromUtc: searchModel.SearchStartDate.HasValue ? _dateTimeHelper.ConvertToUtcTime(searchModel.SearchStartDate.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync()) : null,
+                createdToUtc: searchModel.SearchEndDate.HasValue ? _dateTimeHelper.ConvertToUtcTime(searchModel.SearchEndDate.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync()).AddDays(1) : null,
                 pageIndex: 0,
                 pageSize: int.MaxValue - 10);
 
@@ -336,7 +337,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
 
             try
             {
-                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 MemoryStream ms = new MemoryStream();
                 using (CsvFileWriter writer = new CsvFileWriter(ms))
                 {

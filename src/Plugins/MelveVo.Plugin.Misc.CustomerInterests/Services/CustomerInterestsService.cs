@@ -184,6 +184,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                         TypeEventId = g.Key.CustomerViewedTypeId,
                         TotalQuantity = g.Count()
                     })
+                    .OrderByDescending(line => line.TotalQuantity)
                     .ToPagedListAsync(pageIndex, pageSize, false);
             }
             
@@ -194,6 +195,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                     TypeEventId = g.Key.CustomerViewedTypeId,
                     TotalQuantity = g.Count()
                 })
+                .OrderByDescending(line => line.TotalQuantity)
                 .ToPagedListAsync(pageIndex, pageSize, false);
         }
 
@@ -314,9 +316,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                 if (customerRoleIds.Contains(guestsRoleId))
                 {
                     query = query
-                        .Join(_customerCustomerRoleMappingRepository.Table, pvr => pvr.CustomerId,
-                            ccrm => ccrm.CustomerId, (pvr, ccrm) => new { Customer = pvr, Mapping = ccrm })
-                        .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId))
+                        .LeftJoin(_customerCustomerRoleMappingRepository.Table,
+                            (pvr, ccrm) => pvr.CustomerId == ccrm.CustomerId, (pvr, ccrm) => new { Customer = pvr, Mapping = ccrm })
+                        .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId) || pvrc.Mapping == null)
                         .Select(pvrc => pvrc.Customer)
                         .Distinct();
                 }
@@ -325,7 +327,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                     query = query
                         .Join(_customerCustomerRoleMappingRepository.Table, pvr => pvr.CustomerId,
                             ccrm => ccrm.CustomerId, (pvr, ccrm) => new { Customer = pvr, Mapping = ccrm })
-                        .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId) || pvrc.Mapping == null)
+                        .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId))
                         .Select(pvrc => pvrc.Customer)
                         .Distinct();
                 }
