@@ -16,7 +16,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 {
     public class CustomerInterestController : BasePublicController
     {
-        private readonly ICustomerInterestsService _nopCaptchaService;
+        private readonly ICustomerInterestsService _customerInterestsService;
         private readonly IWorkContext _workContext;
         private readonly IStoreContext _storeContext;
         private readonly CustomerInterestsSettings _customerInterestsSettings;
@@ -28,7 +28,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             IWorkContext workContext,
                                       IStoreContext storeContext, CustomerInterestsSettings customerInterestssettings)
         {
-            this._nopCaptchaService = customerInterestsService;
+            this._customerInterestsService = customerInterestsService;
             this._customerInterestsSettings = customerInterestssettings;
             this._workContext = workContext;
             this._storeContext = storeContext;
@@ -36,7 +36,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             _zendaTraLogger = new ZENDATRALogger(_showDebugInfo);
         }
 
-        private async Task LOGM(string message)
+        private async Task LogMessageAsync(string message)
         {
             if (_showDebugInfo)
                 await _zendaTraLogger.LogMessageAsync(message);
@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             var customer = await _workContext.GetCurrentCustomerAsync();
 
             if (_showDebugInfo)
-                await LOGM($"obraná productId: {productId} prezenční streama ID: {customerViewedTypeId} prohlízející IP adresa: {customer.LastIpAddress}");
+                await LogMessageAsync($"obraná productId: {productId} prezenční streama ID: {customerViewedTypeId} prohlízející IP adresa: {customer.LastIpAddress}");
 
             var customerViewedProductRec = new CustomerViewedProductRec
             {
@@ -63,8 +63,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                 ProductId = productId
             };
 
-            await _nopCaptchaService.InsertCustomerViewedProductRecAsync(customerViewedProductRec);
-            await _nopCaptchaService.ClearAllLogAsync(false);
+            await _customerInterestsService.InsertCustomerViewedProductRecAsync(customerViewedProductRec);
+            await _customerInterestsService.ClearAllLogAsync(false);
 
             return Json(new { success = true, Id = customerViewedProductRec.Id });
         }
@@ -79,12 +79,12 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                 return Ok("");
 
             if (_showDebugInfo)
-                await LOGM($"id záznamu: {id}");
+                await LogMessageAsync($"id záznamu: {id}");
 
-            var customerViewedProductRec = await _nopCaptchaService.GetCustomerViewedProductRecAsync(id);
+            var customerViewedProductRec = await _customerInterestsService.GetCustomerViewedProductRecAsync(id);
 
             if (customerViewedProductRec != null && customerViewedProductRec.CustomerId == (await _workContext.GetCurrentCustomerAsync()).Id)
-                await _nopCaptchaService.DeleteCustomerViewedProductRecAsync(customerViewedProductRec);
+                await _customerInterestsService.DeleteCustomerViewedProductRecAsync(customerViewedProductRec);
 
             return Ok("");
         }

@@ -107,11 +107,11 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
         #region Utilities
 
-        private void Alert(string Text)
+        private void LogMessage(string message)
         {
             if (_showDebugInfo)
             {
-                _zendatraLogger.LogMessageAsync(Text).Wait();
+                _zendatraLogger.LogMessageAsync(message).Wait();
             }
         }
 

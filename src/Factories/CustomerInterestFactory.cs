@@ -59,7 +59,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories
             _zendaTraLogger = new ZENDATRALogger(_showDebugInfo);
         }
 
-        private void logDebugInfo(string msg) {
+        private void LogMessage(string msg) {
             if (_showDebugInfo) {
                 _zendaTraLogger.LogMessageAsync(msg).Wait();
             }

@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
             _zendaTraLogger = new ZENDATRALogger(_showDebugInfo);
         }
 
-        private async Task LOGM(string message)
+        private async Task LogMessageAsync(string message)
         {
             if (_showDebugInfo)
                 await _zendaTraLogger.LogMessageAsync(message);

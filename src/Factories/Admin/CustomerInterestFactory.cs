@@ -78,7 +78,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin
         #endregion
 
         #region Private methods
-        private async Task VerifiCallPoint(string message)
+        private async Task LogMessageAsync(string message)
         {
             if (_isDebugMode)
                 await _logger.LogMessageAsync(message);
