@@ -23,62 +23,62 @@ public class CsvFileReader : StreamReader
         {
             return false;
         }
-        int num = 0;
-        int num2 = 0;
-        while (num < row.LineText.Length)
+        int position = 0;
+        int column = 0;
+        while (position < row.LineText.Length)
         {
             string data;
             int startIndex;
-            if (row.LineText[num] == '"')
+            if (row.LineText[position] == '"')
             {
-                num++;
-                int num3 = num;
-                while (num < row.LineText.Length)
+                position++;
+                int valueStart = position;
+                while (position < row.LineText.Length)
                 {
-                    if (row.LineText[num] == '"')
+                    if (row.LineText[position] == '"')
                     {
-                        num++;
-                        if ((num >= row.LineText.Length) || (row.LineText[num] != '"'))
+                        position++;
+                        if ((position >= row.LineText.Length) || (row.LineText[position] != '"'))
                         {
-                            num--;
+                            position--;
                             break;
                         }
                     }
-                    num++;
+                    position++;
                 }
-                data = row.LineText.Substring(num3, num - num3);
+                data = row.LineText.Substring(valueStart, position - valueStart);
                 data = data.Replace("\"\"", "\"");
             }
             else
             {
-                startIndex = num;
-                while ((num < row.LineText.Length) && (row.LineText[num] != ','))
+                startIndex = position;
+                while ((position < row.LineText.Length) && (row.LineText[position] != ','))
                 {
-                    num++;
+                    position++;
                 }
-                data = row.LineText.Substring(startIndex, num - startIndex);
+                data = row.LineText.Substring(startIndex, position - startIndex);
             }
-            if (num2 < row.Count)
+            if (column < row.Count)
             {
-                row[num2] = data;
+                row[column] = data;
             }
             else
             {
                 row.Add(data);
             }
-            num2++;
-            while ((num < row.LineText.Length) && (row.LineText[num] != ','))
+            column++;
+            while ((position < row.LineText.Length) && (row.LineText[position] != ','))
             {
-                num++;
+                position++;
             }
-            if (num < row.LineText.Length)
+            if (position < row.LineText.Length)
             {
-                num++;
+                position++;
             }
         }
-        while (row.Count > num2)
+        while (row.Count > column)
         {
-            row.RemoveAt(num2);
+            row.RemoveAt(column);
         }
         return (row.Count > 0);
     }

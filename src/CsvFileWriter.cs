@@ -21,16 +21,16 @@ public class CsvFileWriter : StreamWriter
     public async Task WriteRowAsync(CsvRow row)
     {
         StringBuilder builder = new StringBuilder();
-        bool flag = true;
-        foreach (string scopeValue in row)
+        bool firstValue = true;
+        foreach (string value in row)
         {
-            if (!flag)
+            if (!firstValue)
             {
                 builder.Append(',');
             }
             try
             {
-                if (!string.IsNullOrEmpty(scopeValue) && scopeValue.IndexOfAny(new[]
+                if (!string.IsNullOrEmpty(value) && value.IndexOfAny(new[]
                 {
                     '\"',
                     ',',
@@ -38,18 +38,18 @@ public class CsvFileWriter : StreamWriter
                     '\n'
                 }) != -1)
                 {
-                    builder.AppendFormat("\"{0}\"", scopeValue.Replace("\"", "\"\""));
+                    builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
                 }
                 else
                 {
-                    builder.Append(scopeValue);
+                    builder.Append(value);
                 }
             }
             catch
             {
-                builder.Append(scopeValue);
+                builder.Append(value);
             }
-            flag = false;
+            firstValue = false;
         }
         row.LineText = builder.ToString();
         await this.WriteLineAsync(row.LineText);
