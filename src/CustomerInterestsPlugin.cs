@@ -178,14 +178,14 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
                 await settingService.SaveSettingAsync(widgetSettings);
             }
-            var customerViewtedType = EngineContext.Current.Resolve<IRepository<Domain.CustomerViewedType>>();
-            if (customerViewtedType != null)
+            var customerViewedTypeRepository = EngineContext.Current.Resolve<IRepository<Domain.CustomerViewedType>>();
+            if (customerViewedTypeRepository != null)
             {
                 Domain.CustomerViewedType entity = new Domain.CustomerViewedType
                 {
                     Name = "ProductDetails"
                 };
-                await customerViewtedType.InsertAsync(entity, true);
+                await customerViewedTypeRepository.InsertAsync(entity, true);
             }
             await base.InstallAsync();
         }

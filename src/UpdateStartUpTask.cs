@@ -34,9 +34,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
                 customerinterestsObjectContext.UpdateInstallationScript(settings.Version);
 
                 //add permissions
-                var permissionProvider = EngineContext.Current.Resolve<IPermissionService>();
-                if (permissionProvider.GetPermissionRecordBySystemName(CustomerInterestPermissionProvider.AuditCustomerActivity.SystemName) == null)
-                    permissionProvider.InstallPermissions(new CustomerInterestPermissionProvider());
+                var permissionService = EngineContext.Current.Resolve<IPermissionService>();
+                if (permissionService.GetPermissionRecordBySystemName(CustomerInterestPermissionProvider.AuditCustomerActivity.SystemName) == null)
+                    permissionService.InstallPermissions(new CustomerInterestPermissionProvider());
             }
         }
 

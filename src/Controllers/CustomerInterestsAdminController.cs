@@ -329,10 +329,10 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             if (!ModelState.IsValid)
                 return Json(new DataSourceResult { Errors = ModelState.SerializeErrors() });
 
-            var rate = _customerInterestsService.GetCustomerViewedTypeById(model.Id)
-                ?? throw new ArgumentException("No rate found with the specified id", nameof(model.Id));
-            rate.Name = model.Name;
-            _customerInterestsService.UpdateCustomerViewedType(rate);
+            var activityType = _customerInterestsService.GetCustomerViewedTypeById(model.Id)
+                ?? throw new ArgumentException("No activity type found with the specified id", nameof(model.Id));
+            activityType.Name = model.Name;
+            _customerInterestsService.UpdateCustomerViewedType(activityType);
 
             return new NullJsonResult();
         }
@@ -346,12 +346,12 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             if (!ModelState.IsValid)
                 return Json(new DataSourceResult { Errors = ModelState.SerializeErrors() });
 
-            var rate = new CustomerViewedType
+            var activityType = new CustomerViewedType
             {
                 Name = model.Name
             };
 
-            _customerInterestsService.InsertCustomerViewedType(rate);
+            _customerInterestsService.InsertCustomerViewedType(activityType);
 
             return new NullJsonResult();
         }
@@ -362,11 +362,11 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
             if (!_permissionService.Authorize(StandardPermissionProvider.ManageCustomers))
                 return AccessDeniedView();
 
-            var rate = _customerInterestsService.GetCustomerViewedTypeById(id)
-                ?? throw new ArgumentException("No rate found with the specified id", nameof(id));
+            var activityType = _customerInterestsService.GetCustomerViewedTypeById(id)
+                ?? throw new ArgumentException("No activity type found with the specified id", nameof(id));
 
             if (id != 1)
-                _customerInterestsService.DeleteCustomerViewedType(rate);
+                _customerInterestsService.DeleteCustomerViewedType(activityType);
 
             return new NullJsonResult();
         }
@@ -615,7 +615,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
             try
             {
-                string tTime = String.Format("CustomerViewedProductsRec_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
+                string fileName = String.Format("CustomerViewedProductsRec_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 MemoryStream ms = new MemoryStream();
                 using (CsvFileWriter writer = new CsvFileWriter(ms))
                 {
@@ -635,7 +635,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                     }
                 }
 
-                return File(ms.ToArray(), "text/csv", tTime);
+                return File(ms.ToArray(), "text/csv", fileName);
             }
             catch (Exception ex)
             {
@@ -665,7 +665,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
 
             try
             {
-                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
+                string fileName = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 MemoryStream ms = new MemoryStream();
                 using (CsvFileWriter writer = new CsvFileWriter(ms))
                 {
@@ -774,7 +774,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers
                     }
                 }
 
-                return File(ms.ToArray(), "text/csv", tTime);
+                return File(ms.ToArray(), "text/csv", fileName);
             }
 
             catch (Exception ex)

@@ -337,7 +337,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
 
             try
             {
-                string tTime = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
+                string fileName = String.Format("CustomerViewedProductsRecEx_{0}.csv", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 MemoryStream ms = new MemoryStream();
                 using (CsvFileWriter writer = new CsvFileWriter(ms))
                 {
@@ -447,7 +447,7 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Controllers.Admin
                     }
                 }
 
-                return File(ms.ToArray(), "text/csv", tTime);
+                return File(ms.ToArray(), "text/csv", fileName);
             }
             catch (Exception ex)
             {

@@ -283,8 +283,8 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Factories.Admin
                 if (product is not null)
                 {
                     m.ProductName = await _localizationService.GetLocalizedAsync(product, x => x.Name);
-                    var _vendor = await _vendorService.GetVendorByIdAsync(product.VendorId);
-                    m.VendorName = _vendor?.Name ?? "";
+                    var vendor = await _vendorService.GetVendorByIdAsync(product.VendorId);
+                    m.VendorName = vendor?.Name ?? "";
                 }
                 else
                 {
