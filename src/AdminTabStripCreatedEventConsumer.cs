@@ -69,23 +69,23 @@ namespace MelveVo.Plugin.Misc.CustomerInterests
 
 
             //caption
-            var ts13 = EngineContext.Current.Resolve<ILocalizationService>()
+            var caption = EngineContext.Current.Resolve<ILocalizationService>()
                 .GetResource("Admin.MelveVo.Plugin.Misc.CustomerInterests.Dashboard");
 
-            var ts11 = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?SearchProductId={0}", recordId);
+            var dashboardUrl = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?SearchProductId={0}", recordId);
             if (Param == "CustomerId")
             {
-                ts11 = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?searchCustomerId={0}", recordId);
+                dashboardUrl = string.Format("/Admin/CustomerInterestsPlugin/ProductsViewedByCustomer?searchCustomerId={0}", recordId);
             }
             var linkClass = "customerinterests-link";
 
-            string ts1 = string.Format("<a class = \"{0}\" href = \"{1}\" target = \"_blank\" >{2}</a>", linkClass, ts11, ts13);
-            string ts2 = string.Format("<a class = \"{0}\" href = \"/Admin/CustomerInterestsSettings/Configure\" target = \"_blank\" >Plugin-Config</a>", linkClass);
+            string dashboardLink = string.Format("<a class = \"{0}\" href = \"{1}\" target = \"_blank\" >{2}</a>", linkClass, dashboardUrl, caption);
+            string configLink = string.Format("<a class = \"{0}\" href = \"/Admin/CustomerInterestsSettings/Configure\" target = \"_blank\" >Plugin-Config</a>", linkClass);
 
             var sb = new StringBuilder();
             sb.AppendLine("<script>$(document).ready(function() {");
-            sb.AppendLine("$('#" + tabname + "').append('<br>" + ts1 + "');");
-            sb.AppendLine("$('#" + tabname + "').append('&nbsp;&nbsp;" + ts2 + "');");
+            sb.AppendLine("$('#" + tabname + "').append('<br>" + dashboardLink + "');");
+            sb.AppendLine("$('#" + tabname + "').append('&nbsp;&nbsp;" + configLink + "');");
             sb.AppendLine("$('#" + tabname + "').find('." + linkClass + "').css('font-weight', 'bold');");
             sb.AppendLine("});</script>");
             eventMessage.BlocksToRender.Add(new HtmlString(sb.ToString()));
