@@ -71,12 +71,12 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                 await _customerViewedProductsRepository.Table.Where(log => log.CreatedOnUtc < DateTime.UtcNow.AddDays(-keepLogsDays)).DeleteAsync();
 
                 //clear records over maximum amount Setting
-                var maxId = await _customerViewedProductsRepository.Table
+                var oldestKeptId = await _customerViewedProductsRepository.Table
                 .OrderByDescending(rec => rec.Id)
                 .Take(maximumRecords)
                 .MinAsync(rec => (int?)rec.Id);
-                if (maxId.HasValue)
-                    await _customerViewedProductsRepository.Table.Where(rec => rec.Id < maxId.Value).DeleteAsync();
+                if (oldestKeptId.HasValue)
+                    await _customerViewedProductsRepository.Table.Where(rec => rec.Id < oldestKeptId.Value).DeleteAsync();
             }
         }
         #endregion
@@ -147,10 +147,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
             DateTime? createdFromUtc = null, DateTime? createdToUtc = null,
             int pageIndex = 0, int pageSize = int.MaxValue - 1)
         {
-            var cvp = GetAllCustomerViewedProductsRec(customerId, customerRoleIds, vendorId, productId, storeId, customerViewedTypeId, createdFromUtc, createdToUtc)
-                .OrderByDescending(log => log.CreatedOnUtc);
-
-            return await cvp.ToPagedListAsync(pageIndex, pageSize);
+            return await GetAllCustomerViewedProductsRec(customerId, customerRoleIds, vendorId, productId, storeId, customerViewedTypeId, createdFromUtc, createdToUtc)
+                .OrderByDescending(log => log.CreatedOnUtc)
+                .ToPagedListAsync(pageIndex, pageSize);
         }
 
         /// <summary>
@@ -317,18 +316,18 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
                 {
                     query = query
                         .LeftJoin(_customerCustomerRoleMappingRepository.Table,
-                            (pvr, ccrm) => pvr.CustomerId == ccrm.CustomerId, (pvr, ccrm) => new { Customer = pvr, Mapping = ccrm })
+                            (pvr, ccrm) => pvr.CustomerId == ccrm.CustomerId, (pvr, ccrm) => new { Record = pvr, Mapping = ccrm })
                         .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId) || pvrc.Mapping == null)
-                        .Select(pvrc => pvrc.Customer)
+                        .Select(pvrc => pvrc.Record)
                         .Distinct();
                 }
                 else
                 {
                     query = query
                         .Join(_customerCustomerRoleMappingRepository.Table, pvr => pvr.CustomerId,
-                            ccrm => ccrm.CustomerId, (pvr, ccrm) => new { Customer = pvr, Mapping = ccrm })
+                            ccrm => ccrm.CustomerId, (pvr, ccrm) => new { Record = pvr, Mapping = ccrm })
                         .Where(pvrc => customerRoleIds.Contains(pvrc.Mapping.CustomerRoleId))
-                        .Select(pvrc => pvrc.Customer)
+                        .Select(pvrc => pvrc.Record)
                         .Distinct();
                 }
             }
@@ -336,9 +335,9 @@ namespace MelveVo.Plugin.Misc.CustomerInterests.Services
             //filter by vendor
             if (vendorId > 0)
                     query = query
-                        .Join(_productRepository.Table, pvr => pvr.ProductId, p => p.Id, (pvr, p) => new { ActiveRoleMapping = pvr, p = p })
-                        .Where(pvrm => pvrm.p.VendorId == vendorId)
-                        .Select(pvrm => pvrm.ActiveRoleMapping);
+                        .Join(_productRepository.Table, pvr => pvr.ProductId, p => p.Id, (pvr, p) => new { Record = pvr, Product = p })
+                        .Where(pvrm => pvrm.Product.VendorId == vendorId)
+                        .Select(pvrm => pvrm.Record);
 
             return query;
         }
